@@ -155,6 +155,60 @@ namespace GPSEngineTests
             Assert.Equal("", plugin.CF_navGetInfo(CFNavInfo.NextTurn));
         }
 
+        [Fact]
+        public void Screen_ShowsTheValuesOnTheSkinLabels()
+        {
+            Start();
+            plugin.CF_pluginShow();
+            Feed(Fix);
+            WaitFor(() => plugin.Controls["DataSpeed"].Text == "41");
+
+            Assert.Equal("41", plugin.Controls["DataSpeed"].Text);
+            Assert.Equal("48.117300", plugin.Controls["DataLatitude"].Text);
+            Assert.Equal("E", plugin.Controls["DataDirection"].Text);
+            Assert.Equal("FixLost", plugin.Controls["DataDataStatus"].Text);
+        }
+
+        [Fact]
+        public void Setup_ShowsTheRowsAndSavesOrDropsTheEdits()
+        {
+            Start();
+            var handlers = new CFSetupHandler[10];
+            var texts = new string[10];
+            var values = new string[10];
+            plugin.ICFSetup.CF_setupReadSettings(1, true, handlers, texts, values);
+
+            Assert.Equal(new[] { "Delay turn on (ms)", "500" }, new[] { texts[0], values[0] });
+            Assert.Equal(new[] { "Log events", "False" }, new[] { texts[4], values[4] });
+            Assert.Equal(new[] { "Enable delay turn on", "False" }, new[] { texts[5], values[5] });
+            Assert.Null(handlers[1]);
+
+            // The delay row asks for the keyboard, and only an OK answer is stored.
+            object delay = 0;
+            handlers[0](ref delay);
+            var request = (CFSetupHandlerParams)delay;
+            Assert.Equal(CFSetupHandlerRequest.StartDialog, request.requesttype);
+            Assert.Equal(CF_Dialogs.Keyboard, request.dialogtype);
+            request.result.ok = true;
+            request.result.value = "2000";
+            handlers[0](ref delay);
+            object cancelled = new CFSetupHandlerParams { result = { ok = false, value = "9" } };
+            handlers[0](ref cancelled);
+            object logEvents = "True";
+            handlers[4](ref logEvents);
+            plugin.ICFSetup.CF_setupExitSettings(true);
+
+            object enableDelay = "True";
+            handlers[5](ref enableDelay);
+            plugin.ICFSetup.CF_setupExitSettings(false);
+
+            var saved = File.ReadAllText(Path.Combine(CFTools.AppDataPath, "Plugins", "GPSEngine", "config.xml"));
+            Assert.Contains("<DELAYTURNON>2000</DELAYTURNON>", saved);
+            Assert.Contains("<LOGEVENTS>True</LOGEVENTS>", saved);
+            Assert.Contains("<ENABLEDELAYTURNON>False</ENABLEDELAYTURNON>", saved);
+            Assert.Equal("False", plugin.pluginConfig.ReadField("/APPCONFIG/ENABLEDELAYTURNON"));
+        }
+
         [Theory]
         [InlineData("True", true)]
         [InlineData("False", false)]

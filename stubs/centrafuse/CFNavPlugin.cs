@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
+using System.Xml;
 using Microsoft.Win32;
 
 namespace centrafuse.Plugins
@@ -14,6 +15,9 @@ namespace centrafuse.Plugins
 
     public abstract class CFNavPlugin : Form
     {
+        /// <summary>The plugins folder beside the program, where skins and languages are.</summary>
+        private static readonly string ProgramPlugins = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plugins");
+
         public CFEvents CF_events = new CFEvents();
         /// <summary>Set by the host; may be null.</summary>
         public ICFMain MainForm;
@@ -51,15 +55,18 @@ namespace centrafuse.Plugins
 
         public virtual void CF_pluginShow()
         {
+            Show();
         }
 
         public virtual void CF_pluginClose()
         {
+            Close();
         }
 
         /// <summary>
         /// Opens the plugin's config.xml under the host's data folder, written from
-        /// CF_pluginDefaultConfig when it is missing. The second argument is not used here.
+        /// CF_pluginDefaultConfig when it is missing, and the language file that it names. The
+        /// second argument is not used here.
         /// </summary>
         protected void CF3_initPlugin(string name, bool flag)
         {
@@ -70,14 +77,30 @@ namespace centrafuse.Plugins
                 File.WriteAllText(configPath, CF_pluginDefaultConfig());
             }
             pluginConfig = new ConfigReader(configPath);
+            pluginLang = new LanguageReader(Path.Combine(ProgramPlugins, name, "Languages", pluginConfig.ReadField("/APPCONFIG/APPLANG") + ".xml"));
         }
 
+        /// <summary>
+        /// Puts a label, named by its id, on the form for each label of the skin's section.
+        /// </summary>
         protected void CF3_initSection(string name)
         {
+            var skin = new XmlDocument();
+            skin.Load(Path.Combine(ProgramPlugins, name, "Skins", pluginConfig.ReadField("/APPCONFIG/SKIN"), "skin.xml"));
+            foreach (XmlElement label in skin.SelectNodes("/SKIN/SECTION[@id='" + name + "']/LABEL"))
+                Controls.Add(new Label { Name = label.GetAttribute("id"), Top = Controls.Count * 23, AutoSize = true });
         }
 
+        /// <summary>
+        /// Sets a label's text. May be called from any thread.
+        /// </summary>
         protected void CF_updateText(string id, string text)
         {
+            var label = Controls[id];
+            if (IsHandleCreated)
+                BeginInvoke(new MethodInvoker(() => label.Text = text));
+            else
+                label.Text = text;
         }
 
         /// <summary>
