@@ -47,7 +47,7 @@ namespace Host
                         case "setup":
                             plugin.ICFSetup.CF_setupReadSettings(1, words.Length < 2 || words[1] != "basic", Handlers, Texts, Values);
                             for (var i = 0; i < Handlers.Length; i++)
-                                if (Handlers[i] != null || Texts[i] != "")
+                                if (Handlers[i] != null || !string.IsNullOrEmpty(Texts[i]))
                                     PrintRow(i);
                             break;
                         case "set":
