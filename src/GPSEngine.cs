@@ -44,7 +44,8 @@ namespace CFPlugins
         private string ext3DMode;
         private string extDataStatus;
         /// <summary>
-        /// Eight 45-degree compass sectors, indexed by course / 45.
+        /// Eight 45-degree compass sectors, each centred on its point, indexed by (course + 22.5) / 45
+        /// modulo 8.
         /// </summary>
         private readonly string[] directions;
 
@@ -304,7 +305,7 @@ namespace CFPlugins
 
         public override CFNavInfoBundle CF_navGetInfoBundle()
         {
-            WriteLog("CF_navGetHistory()");
+            WriteLog("CF_navGetInfoBundle()");
             var bundle = new CFNavInfoBundle();
             return bundle;
         }//CF_navGetInfoBundle
@@ -678,21 +679,22 @@ namespace CFPlugins
                             if (CF_getConfigFlag(CF_ConfigFlags.EnableMetric))
                             {
                                 // RMC speed is in knots, and 1 knot = 1.852 km/h, so 10 knots
-                                // gives 18.52, shown as "19" by N0. The other branch shows the
-                                // knot value unconverted.
+                                // gives 18.52, shown as "19" by N0. The other branch shows mph, at
+                                // 1.150779 mph to the knot.
                                 double speedInKilometersPerHour = GPS.GPRMC.Speed * 1.852;
                                 extspeed = speedInKilometersPerHour.ToString("N0");
                             }
                             else
                             {
-                                extspeed = GPS.GPRMC.Speed.ToString("N0");
+                                double speedInMilesPerHour = GPS.GPRMC.Speed * 1.150779;
+                                extspeed = speedInMilesPerHour.ToString("N0");
                             }
 
-                            // Sectors begin at each compass point rather than being centred on it.
-                            // 44° maps to 0 "N", 46° to 1 "NE", 90° to 2 "E" and 359° to 7 "NW". A
-                            // course of 360° or a negative one gives an index outside 0..7, so the
-                            // previous direction is kept.
-                            var direction = (int)(GPS.GPRMC.Course / 45);
+                            // Each sector is centred on its compass point, and 360° wraps to north.
+                            // 22° maps to 0 "N", 23° to 1 "NE", 90° to 2 "E" and 359° to 0 "N". An
+                            // index outside 0..7, as from a course of -90°, keeps the previous
+                            // direction.
+                            var direction = (int)((GPS.GPRMC.Course + 22.5) / 45) % 8;
                             if (direction >= 0 && direction < 8)
                                 extdirection = directions[direction];
                         }

@@ -144,6 +144,33 @@ namespace GPSEngineTests
         }
 
         [Fact]
+        public void Data_WhenNotMetric_GivesMphAndFeet()
+        {
+            Start(metric: "False");
+            Feed("$GPRMC,123519,A,4807.038,N,01131.000,E,010.0,100.0,230394,,",
+                "$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,100.0,M,46.9,M,,");
+            WaitFor(() => Data("ALTITUDE") != "0");
+
+            Assert.Equal("12", Data("SPEED"));
+            Assert.Equal("328", Data("ALTITUDE"));
+        }
+
+        [Theory]
+        [InlineData("359.0", "N")]
+        [InlineData("22.0", "N")]
+        [InlineData("23.0", "NE")]
+        [InlineData("44.0", "NE")]
+        [InlineData("90.0", "E")]
+        public void Data_DirectionIsTheSectorCentredOnEachPoint(string course, string direction)
+        {
+            Start();
+            Feed("$GPRMC,123519,A,4807.038,N,01131.000,E,010.0," + course + ",230394,,");
+            WaitFor(() => Data("SPEED") != "0");
+
+            Assert.Equal(direction, Data("DIRECTION"));
+        }
+
+        [Fact]
         public void NavGetInfo_GivesTheCachedStrings()
         {
             Start();
