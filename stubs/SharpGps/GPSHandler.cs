@@ -56,9 +56,10 @@ namespace SharpGis.SharpGps
         /// <summary>Raised on the reading thread after each decoded sentence.</summary>
         public event NewGPSFixHandler NewGPSFix;
 
-        public GPRMC GPRMC = new GPRMC { Position = new Coordinate() };
-        public GPGGA GPGGA = new GPGGA();
-        public GPGSA GPGSA = new GPGSA();
+        // The last decoded sentence of each kind.
+        public GPRMC GPRMC;
+        public GPGGA GPGGA;
+        public GPGSA GPGSA;
         /// <summary>True when the last RMC sentence had status A.</summary>
         public bool HasGPSFix;
         /// <summary>Seconds; kept as set.</summary>

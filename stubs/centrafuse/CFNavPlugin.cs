@@ -108,12 +108,17 @@ namespace centrafuse.Plugins
         /// </summary>
         protected string CF_getConfigSetting(CF_ConfigSettings setting)
         {
-            return new ConfigReader(Path.Combine(CFTools.AppDataPath, "System", "config.xml")).ReadField("/APPCONFIG/" + setting.ToString().ToUpper());
+            return HostSetting(setting.ToString());
         }
 
         protected bool CF_getConfigFlag(CF_ConfigFlags flag)
         {
-            return bool.Parse(new ConfigReader(Path.Combine(CFTools.AppDataPath, "System", "config.xml")).ReadField("/APPCONFIG/" + flag.ToString().ToUpper()));
+            return bool.Parse(HostSetting(flag.ToString()));
+        }
+
+        private static string HostSetting(string name)
+        {
+            return new ConfigReader(Path.Combine(CFTools.AppDataPath, "System", "config.xml")).ReadField("/APPCONFIG/" + name.ToUpper());
         }
     }
 }
