@@ -668,6 +668,7 @@ namespace CFPlugins
 
                         if (GPS.HasGPSFix)
                         {
+                            extDataStatus = "FixAcquired";
                             // "#.000000" keeps six decimals and drops a zero integer digit, so 0.5
                             // becomes ".500000" and -0.5 becomes "-.500000". The decimal separator
                             // follows the current culture.
@@ -700,13 +701,14 @@ namespace CFPlugins
                         }
                         else
                         {
-                            // Without a fix, position, speed and direction fall back to the
-                            // startup defaults, but the time is still taken from the sentence.
+                            // Without a fix, position, speed, direction and status fall back to
+                            // the startup defaults, but the time is still taken from the sentence.
                             extlatitude = "0";
                             extlongitude = "0";
                             exttime = GPS.GPRMC.TimeOfFix.ToString();
                             extspeed = "0";
                             extdirection = "N";
+                            extDataStatus = "FixLost";
                         }
                         break;
 

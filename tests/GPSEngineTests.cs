@@ -122,7 +122,7 @@ namespace GPSEngineTests
             Assert.Equal("03/23/1994 12:35:19", Data("GpsTime"));
             Assert.Equal("8", Data("LOCKEDSATELLITES"));
             Assert.Equal("545", Data("altitude"));
-            Assert.Equal("FixLost", Data("DATASTATUS"));
+            Assert.Equal("FixAcquired", Data("DATASTATUS"));
             Assert.Equal("", Data("ETA"));
             Assert.Equal("", Data("DESTCITY"));
             Assert.Equal("", Data("NOSUCHCOMMAND"));
@@ -140,6 +140,7 @@ namespace GPSEngineTests
             Assert.Equal("0", Data("LATITUDE"));
             Assert.Equal("0", Data("LONGITUDE"));
             Assert.Equal("N", Data("DIRECTION"));
+            Assert.Equal("FixLost", Data("DATASTATUS"));
             Assert.Equal("03/23/1994 13:00:00", Data("GPSTIME"));
         }
 
@@ -193,7 +194,7 @@ namespace GPSEngineTests
             Assert.Equal("41", plugin.Controls["DataSpeed"].Text);
             Assert.Equal("48.117300", plugin.Controls["DataLatitude"].Text);
             Assert.Equal("E", plugin.Controls["DataDirection"].Text);
-            Assert.Equal("FixLost", plugin.Controls["DataDataStatus"].Text);
+            Assert.Equal("FixAcquired", plugin.Controls["DataDataStatus"].Text);
         }
 
         [Fact]
