@@ -119,16 +119,16 @@ namespace CFPlugins
         {
             try
             {
-                // Second call: store the typed text only if the user confirmed, and show it on the
-                // button. The result is marked as ignored because it has already been written
-                // here.
+                // Second call: store the typed text only if the user confirmed it and it is a
+                // positive number, and show it on the button. The result is marked as ignored
+                // because it has already been written here.
                 if (value.GetType().Equals(typeof(CFSetupHandlerParams)))
                 {
-                    if (((CFSetupHandlerParams)value).result.ok)
+                    int delay;
+                    if (((CFSetupHandlerParams)value).result.ok && int.TryParse(((CFSetupHandlerParams)value).result.value, out delay) && delay > 0)
                     {
-                        // Stored exactly as typed. LoadSettings reads it with int.Parse as the
-                        // delay in milliseconds, so text that is not a positive integer makes that
-                        // load fail.
+                        // LoadSettings reads it with int.Parse as the delay in milliseconds, and
+                        // other text would make that load fail.
                         configReader.WriteField("/APPCONFIG/DELAYTURNON", ((CFSetupHandlerParams)value).result.value);
                         ((CFSetupHandlerParams)value).result.text = ((CFSetupHandlerParams)value).result.value;
                     }
@@ -185,7 +185,7 @@ namespace CFPlugins
         }
         #endregion
 
-        public int numAdvancedSetupPages { get { return 2; } }
+        public int numAdvancedSetupPages { get { return 1; } }
         public int numBasicSetupPages { get { return 1; } }
 
         #region Fields

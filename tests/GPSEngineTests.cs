@@ -210,8 +210,10 @@ namespace GPSEngineTests
             Assert.Equal(new[] { "Log events", "False" }, new[] { texts[4], values[4] });
             Assert.Equal(new[] { "Enable delay turn on", "False" }, new[] { texts[5], values[5] });
             Assert.Null(handlers[1]);
+            // Page 1 is the only advanced page that is filled.
+            Assert.Equal(1, ((gpssetup)plugin.ICFSetup).numAdvancedSetupPages);
 
-            // The delay row asks for the keyboard, and only an OK answer is stored.
+            // The delay row asks for the keyboard, and only an OK answer with a number is stored.
             object delay = 0;
             handlers[0](ref delay);
             var request = (CFSetupHandlerParams)delay;
@@ -222,6 +224,8 @@ namespace GPSEngineTests
             handlers[0](ref delay);
             object cancelled = new CFSetupHandlerParams { result = { ok = false, value = "9" } };
             handlers[0](ref cancelled);
+            object notANumber = new CFSetupHandlerParams { result = { ok = true, value = "5 s" } };
+            handlers[0](ref notANumber);
             object logEvents = "True";
             handlers[4](ref logEvents);
             plugin.ICFSetup.CF_setupExitSettings(true);
