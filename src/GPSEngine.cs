@@ -226,15 +226,13 @@ namespace CFPlugins
         public override CFNavLocation CF_navGetDestination()
         {
             WriteLog("CF_navGetDestination()");
-            var destination = new CFNavLocation();
-            return destination;
+            return new CFNavLocation();
         }//CF_navGetDestination
 
         public override CFNavLocation CF_navGetLocation()
         {
             WriteLog("CF_navGetLocation()");
-            var location = new CFNavLocation();
-            return location;
+            return new CFNavLocation();
         }//CF_navGetLocation
 
         public override bool CF_navIsVisible()
@@ -255,20 +253,17 @@ namespace CFPlugins
 
         public override CFPOICategory[] CF_navGetPOICategories()
         {
-            var poicategories = new CFPOICategory[0];
-            return poicategories;
+            return new CFPOICategory[0];
         }//CF_navGetPOICategories
 
         public override CFNavLocation[] CF_navGetPOILocations(int poinumber, int subpoinumber)
         {
-            var locations = new CFNavLocation[0];
-            return locations;
+            return new CFNavLocation[0];
         }//CF_navGetPOILocations
 
         public override CFPOICategory[] CF_navGetPOISubCategories(int poinumber)
         {
-            var subpoicategories = new CFPOICategory[0];
-            return subpoicategories;
+            return new CFPOICategory[0];
         }//CF_navGetPOISubCategories
 
         public override bool CF_navIsPOICategoryVisible(int poinumber)
@@ -299,15 +294,13 @@ namespace CFPlugins
         public override CFNavLocation[] CF_navGetHistory(int maxlocations)
         {
             WriteLog("CF_navGetHistory()");
-            var location = new CFNavLocation[0];
-            return location;
+            return new CFNavLocation[0];
         }// CF_navGetHistory
 
         public override CFNavInfoBundle CF_navGetInfoBundle()
         {
             WriteLog("CF_navGetInfoBundle()");
-            var bundle = new CFNavInfoBundle();
-            return bundle;
+            return new CFNavInfoBundle();
         }//CF_navGetInfoBundle
 
         public override void CF_navSetDestination(CFNavLocation navLocation)
