@@ -767,15 +767,15 @@ namespace CFPlugins
                 {
                     // These names must match the label controls defined in the skin, or the
                     // updates show nowhere.
-                    CF_updateText("DataLockedSatellites", extlockedsatellites.ToString());
-                    CF_updateText("DataSpeed", extspeed.ToString());
-                    CF_updateText("DataDirection", extdirection.ToString());
-                    CF_updateText("DataLatitude", extlatitude.ToString());
-                    CF_updateText("DataLongitude", extlongitude.ToString());
-                    CF_updateText("DataAltitude", extaltitude.ToString());
-                    CF_updateText("Data3DMode", ext3DMode.ToString());
-                    CF_updateText("DataGPSTime", exttime.ToString());
-                    CF_updateText("DataDataStatus", extDataStatus.ToString());
+                    CF_updateText("DataLockedSatellites", extlockedsatellites);
+                    CF_updateText("DataSpeed", extspeed);
+                    CF_updateText("DataDirection", extdirection);
+                    CF_updateText("DataLatitude", extlatitude);
+                    CF_updateText("DataLongitude", extlongitude);
+                    CF_updateText("DataAltitude", extaltitude);
+                    CF_updateText("Data3DMode", ext3DMode);
+                    CF_updateText("DataGPSTime", exttime);
+                    CF_updateText("DataDataStatus", extDataStatus);
 
                     ShowDataTimer.Start();
                 }
