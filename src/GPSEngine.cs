@@ -489,7 +489,7 @@ namespace CFPlugins
         {
             // This is the host-wide configuration, not the plugin's own config.xml under its
             // plugin folder.
-            var sPath = CFTools.AppDataPath + @"\" + "System" + "\\" + "config.xml";
+            var sPath = CFTools.AppDataPath + @"\System\config.xml";
 
             var oXmlDoc = new XmlDocument();
             oXmlDoc.Load(sPath);
@@ -525,7 +525,7 @@ namespace CFPlugins
                     GPS.TimeOut = 5;
                     // The host gives only the port number, for example "4" becomes "COM4".
                     GPSPortName = "COM" + CF_getConfigSetting(CF_ConfigSettings.GPSComPort);
-                    WriteLog("GPSComPort: " + "COM" + CF_getConfigSetting(CF_ConfigSettings.GPSComPort));
+                    WriteLog("GPSComPort: " + GPSPortName);
 
                     GPSBaudRate = Convert.ToInt32(CF_getConfigSetting(CF_ConfigSettings.GPSBaudRate));
                     WriteLog("GPSBaudRate: " + CF_getConfigSetting(CF_ConfigSettings.GPSBaudRate));
