@@ -688,8 +688,8 @@ namespace CFPlugins
                             // 22° maps to 0 "N", 23° to 1 "NE", 90° to 2 "E" and 359° to 0 "N". An
                             // index outside 0..7, as from a course of -90°, keeps the previous
                             // direction.
-                            var direction = (int)((GPS.GPRMC.Course + 22.5) / 45) % 8;
-                            if (direction >= 0 && direction < 8)
+                            var direction = (int)((GPS.GPRMC.Course + 22.5) / 45) % directions.Length;
+                            if (direction >= 0 && direction < directions.Length)
                                 extdirection = directions[direction];
                         }
                         else
