@@ -142,7 +142,7 @@ namespace CFPlugins
                     param.dialogtype = CF_Dialogs.Keyboard;
                     // First call: value must be the boxed button number. Any other type makes this
                     // cast throw, and the catch below only logs it.
-                    param.button = (System.Int32)value;
+                    param.button = (int)value;
                     // Lets the host write the entered value onto the button itself.
                     param.writebutton = true;
                     param.writebuttonwithvalue = true;
@@ -156,7 +156,7 @@ namespace CFPlugins
             }
         }
 
-        private void SetLogEvents(ref System.Object value)
+        private void SetLogEvents(ref object value)
         {
             try
             {
@@ -170,7 +170,7 @@ namespace CFPlugins
             }
         }
 
-        private void EnableDelayTurnOn(ref System.Object value)
+        private void EnableDelayTurnOn(ref object value)
         {
             try
             {
